@@ -66,7 +66,7 @@ namespace Branelor.VideoControl.IO
             // These defaults apply only until VideoFormat is assigned, which overwrites both codec
             // and format.
             this.videoCreator.Settings.Codec = VideoCreatorSettings.enCodec.MSVC;
-            this.videoCreator.Settings.Format = VideoCreatorSettings.enFormat.Mkv;
+            this.videoCreator.Settings.Format = VideoCreatorSettings.enFormat.MATROSKA_VIDEO;
         }
 
         public void Start(string fileName)
