@@ -167,10 +167,14 @@ namespace Branelor.DataStream
                     else if ("SourceFrames" == reader.Name)
                     {
                         // The frame block is read only into an already attached SourceFrame;
-                        // otherwise its content is passed over element by element.
+                        // otherwise it is read into a spare frame so its fields stay off this segment.
                         if(SourceFrame != null)
                         {
                             SourceFrame.Read(reader);
+                        }
+                        else
+                        {
+                            new InfoFrame().Read(reader);
                         }
                     }
                 }

@@ -39,11 +39,9 @@ namespace Branelor.DataStream
             return newInfo;
         }
 
-        /// <summary>
-        /// ID, GroupID and Label are not copied here, only the waveform settings.
-        /// </summary>
         public void Copy(InfoSpike info)
         {
+            base.Copy(info);
             Tick = info.Tick;
             PreInterval = info.PreInterval;
             PostInterval = info.PostInterval;

@@ -41,8 +41,7 @@ namespace Branelor.DataStream
             Dictionary<int, InfoSpike> infoEntities = info.Entities.GetItems();
             foreach (InfoSpike item in infoEntities.Values)
             {
-                // InfoSpike.Copy keeps only waveform settings, so copied spikes lose ID, GroupID
-                // and Label.
+                // Each spike is copied so source and target never share item objects.
                 Entities.Add(item.Copy());
             }
         }
