@@ -115,6 +115,11 @@ namespace Branelor.VideoRecorder
             return false;
         }
 
+        public bool ValidateLicense(string pin)
+        {
+            return IsRequestedProductLicensed(pin);
+        }
+
         public bool IsRequestedProductLicensed(string productName)
         {
             // A valid debug license enables every product.

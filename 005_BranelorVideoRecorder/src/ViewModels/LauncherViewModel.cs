@@ -362,7 +362,7 @@ namespace Branelor.VideoRecorder.ViewModels
                         cameraManager.AddCamera(info, label);
                     }
 
-                    if (!LicenseManager.CheckLicense(info.SerialNumber))
+                    if (!LicenseManager.ValidateLicense(info.SerialNumber))
                     {
                         licenseMissing = true;
                         status = LauncherCameraViewModel.enCameraStatus.Disconnected;

@@ -84,7 +84,7 @@ namespace Branelor.VideoRecorder.ViewModels
       this.CamerasWithoutLicense.Clear();
       foreach (CameraInfo camera in this.cameraManager.GetCameras())
       {
-        if (!this.licenseManager.CheckLicense(camera.SerialNumber))
+        if (!this.licenseManager.IsRequestedProductLicensed(camera.SerialNumber))
         {
           this.CamerasWithoutLicense.Add(camera);
         }
@@ -127,7 +127,7 @@ namespace Branelor.VideoRecorder.ViewModels
     {
       switch (licenseFile.ExpirationMode)
       {
-        case LicenseFile.enLicenseExpiration.Never:
+        case LicenseFile.enLicenseExpiration.Unlimited:
           return Properties.Resources.License_Dialog_LicenseExpiration_NeverExpires;
         default:
           // Formats with the current culture's short date pattern.
@@ -151,7 +151,7 @@ namespace Branelor.VideoRecorder.ViewModels
         LicenseFile existingLicenseFile = licenseManager.GetLicense(licenseFile.DeviceInfo);
         // A never-expiring existing license has no meaningful date to compare, so it gets a prompt
         // without dates.
-        if (existingLicenseFile.ExpirationMode == LicenseFile.enLicenseExpiration.Never)
+        if (existingLicenseFile.ExpirationMode == LicenseFile.enLicenseExpiration.Unlimited)
         {
           if (MessageBox.Show(Properties.Resources.License_Handling_SameLicenseExists + licenseFile.DeviceInfo + Properties.Resources.License_Handling_ReplaceQuestion, Properties.Resources.License_Handling_ConfirmAction, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
           {
@@ -183,7 +183,7 @@ namespace Branelor.VideoRecorder.ViewModels
       }
 
       // Saving happens after the list update, so the unlicensed-camera refresh below sees the new
-      // license through CheckLicense.
+      // license through IsRequestedProductLicensed.
       this.licenseManager.SaveLicense(licenseFile);
 
       this.UpdateCamerasWithoutLicense();

@@ -566,7 +566,7 @@ namespace Branelor.VideoRecorder.ViewModels {
 
         protected virtual void ShowLicenseDialog() {
             var licenseDialog = new Views.LicenseDialog();
-            licenseDialog.SetProgram(licenseManager, cameraManager);
+            licenseDialog.SetLicense(licenseManager, cameraManager);
             licenseDialog.Closed += LicenseDialog_Closed;
             licenseDialog.Show();
         }
@@ -584,7 +584,7 @@ namespace Branelor.VideoRecorder.ViewModels {
             var result = false;
 
             foreach (CameraInfo cameraInfo in allRecordingCameras) {
-                if (licenseManager.IsLicensed(cameraInfo.SerialNumber)) {
+                if (licenseManager.IsRequestedProductLicensed(cameraInfo.SerialNumber)) {
                     result = true;
                     break;
                 }
