@@ -23,6 +23,17 @@ namespace Branelor.VideoRecorder.Controls
         }
 
         /// <summary>
+        /// Returns null when the value is not a bool.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (!(value is bool))
+                return null;
+
+            return (bool)value ? TrueValue : FalseValue;
+        }
+
+        /// <summary>
         /// Returns null when the value matches neither TrueValue nor FalseValue. If both are set to
         /// the same value, true wins.
         /// </summary>
