@@ -15,7 +15,7 @@ namespace Branelor.VideoControl.Settings
         /// <summary>
         /// A camera model that is supported by our software
         /// </summary>
-        public enum enCameraModel { UI3140, UI3240NIR, UI3360NIR }
+        public enum enCameraModel { UI3140, UI3240NIR, UI3360NIR, Firewire, GigE }
 
 
         #endregion Enums
@@ -53,6 +53,15 @@ namespace Branelor.VideoControl.Settings
             SerialNumber = serialNumber;
             ID = id;
             Model = model;
+        }
+
+        /// <summary>
+        /// Creates a new struct instance of the default model (<see cref="enCameraModel.UI3140"/>, as <see cref="FromXml"/> uses)
+        /// </summary>
+        /// <param name="serialNumber">The camera's serial number</param>
+        /// <param name="id">The camera's ID</param>
+        public CameraInfo(string serialNumber, Int64 id) : this(serialNumber, id, enCameraModel.UI3140)
+        {
         }
         #endregion Constructors
 
