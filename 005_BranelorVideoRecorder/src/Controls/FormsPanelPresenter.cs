@@ -67,7 +67,7 @@ namespace Branelor.VideoRecorder.Controls
 
             // The warning graphic is loaded once and rendered to a bitmap at the panel's size
             // whenever a disconnect is shown.
-            disconnectWarning = new SvgGraphic(new MemoryStream(Resources.VideoControl_Disconnect));
+            disconnectWarning = new SvgGraphic(new MemoryStream(Properties.Resources.VideoControl_Disconnect));
 
             // Hooks disposal to dispatcher shutdown, so Application.Current must exist when this
             // is constructed.

@@ -108,7 +108,7 @@ namespace Branelor.VideoRecorder.Controls
 
             HwndHost = host;
 
-            disconnectWarning = new SvgGraphic(new MemoryStream(Resources.VideoControl_Disconnect));
+            disconnectWarning = new SvgGraphic(new MemoryStream(Properties.Resources.VideoControl_Disconnect));
 
             InitializeShutdown();
         }

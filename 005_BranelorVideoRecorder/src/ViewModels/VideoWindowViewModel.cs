@@ -839,7 +839,7 @@ namespace Branelor.VideoRecorder.ViewModels {
                 };
                 string version = GetVersionString();
 
-                var w = new WebUpdate(s, version: version, silentMode: true);
+                var w = new WebUpdate.WebUpdate(s, version: version, silentMode: true);
                 w.EvtDownloadFinished += W_EvtDownloadFinished;
                 w.ShowDialogAndCheck();
             }
