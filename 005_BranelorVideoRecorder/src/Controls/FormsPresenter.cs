@@ -154,8 +154,9 @@ namespace Branelor.VideoRecorder.Controls
             {
                 if (connected)
                 {
-                    // On reconnect the warning bitmap is disposed but stays assigned to the panel.
+                    // On reconnect the warning bitmap is disposed and taken off the panel.
                     videoPanels[camera].BackgroundImage?.Dispose();
+                    videoPanels[camera].BackgroundImage = null;
                     return;
                 }
                 else
