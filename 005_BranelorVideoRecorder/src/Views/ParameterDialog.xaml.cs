@@ -28,7 +28,7 @@ namespace Branelor.VideoRecorder.Views
         private readonly ParameterDialogViewModel viewModel;
 
         /// <summary>
-        /// Raises EvtRequestCurrentValues once a second while the dialog is open.
+        /// Raises EvtRequestCurrentValues once a second while the dialog is open and a camera has an auto setting.
         /// </summary>
         private readonly DispatcherTimer refreshTimer;
 
@@ -92,8 +92,18 @@ namespace Branelor.VideoRecorder.Views
             InitializeComponent();
 
             refreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
-            refreshTimer.Tick += (s, e) => EvtRequestCurrentValues?.Invoke(this, new RequestCurrentValuesEventArgs(viewModel.GetCamerasWithAutoSettings()));
+            refreshTimer.Tick += RefreshTimer_Tick;
             refreshTimer.Start();
+        }
+
+        private void RefreshTimer_Tick(object sender, EventArgs e)
+        {
+            // Only cameras with auto exposure or auto gain change their values on their own.
+            var cameras = viewModel.GetCamerasWithAutoSettings();
+            if (cameras.Count > 0)
+            {
+                EvtRequestCurrentValues?.Invoke(this, new RequestCurrentValuesEventArgs(cameras));
+            }
         }
 
         private void ButtonClick_Ok(object sender, RoutedEventArgs e)
