@@ -15,7 +15,7 @@ namespace Branelor.VideoRecorder.Views
         /// <summary>
         /// Returns the user's answer to the offered update.
         /// </summary>
-        bool ShowUpdateDialog(WebUpdate update, UpdateInfo result);
+        bool ShowUpdateDialog(WebUpdate.WebUpdate update, UpdateInfo result);
 
         void ForceShutdown();
 
