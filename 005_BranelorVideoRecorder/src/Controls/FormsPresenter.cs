@@ -108,7 +108,7 @@ namespace Branelor.VideoRecorder.Controls
 
             HwndHost = host;
 
-            disconnectWarning = new SvgGraphic(new MemoryStream(Resources.VideoControl_Disconnect));
+            disconnectWarning = new SvgGraphic(new MemoryStream(Properties.Resources.VideoControl_Disconnect));
 
             InitializeShutdown();
         }
@@ -154,8 +154,9 @@ namespace Branelor.VideoRecorder.Controls
             {
                 if (connected)
                 {
-                    // On reconnect the warning bitmap is disposed but stays assigned to the panel.
+                    // On reconnect the warning bitmap is disposed and taken off the panel.
                     videoPanels[camera].BackgroundImage?.Dispose();
+                    videoPanels[camera].BackgroundImage = null;
                     return;
                 }
                 else
