@@ -85,12 +85,13 @@ namespace uEye
         private readonly object sync = new object();
         private readonly List<Buffer> buffers = new List<Buffer>();
         private readonly List<Buffer> sequence = new List<Buffer>();
-        private readonly Queue<Buffer> filledBuffers = new Queue<Buffer>();
+        private readonly List<Buffer> filledBuffers = new List<Buffer>();
         private readonly AutoResetEvent frameSignal = new AutoResetEvent(false);
+        private Thread eventThread;
         private CameraInformation device;
         private Tuple<System.Drawing.Size, double, int> model;
         private Settings settings;
-        private int nextMemoryID = 1, activeMemoryID, nextSequenceIndex;
+        private int nextMemoryID = 1, activeMemoryID, nextSequenceIndex, lastSequenceID;
         private bool queueMode, live, present;
         private ulong frameNumber;
         private uint missedFrames;
@@ -164,7 +165,8 @@ namespace uEye
                 IsOpened = true;
             }
             new Thread(Produce) { IsBackground = true, Name = "uEye frames " + device.SerialNumber }.Start();
-            new Thread(Deliver) { IsBackground = true, Name = "uEye events " + device.SerialNumber }.Start();
+            eventThread = new Thread(Deliver) { IsBackground = true, Name = "uEye events " + device.SerialNumber };
+            eventThread.Start();
             return Status.Success;
         }
 
@@ -182,6 +184,9 @@ namespace uEye
                     Release(buffer);
                 Monitor.PulseAll(sync);
             }
+            // Like the driver, returns once a frame handler still running has ended.
+            if (Thread.CurrentThread != eventThread)
+                eventThread.Join(2000);
             lock (openDevices)
                 openDevices.Remove(device.DeviceID);
             return Status.Success;
@@ -315,7 +320,7 @@ namespace uEye
             if (queueMode)
             {
                 buffer.Filled = true;
-                filledBuffers.Enqueue(buffer);
+                filledBuffers.Add(buffer);
                 Monitor.PulseAll(sync);
             }
             frameSignal.Set();
@@ -347,6 +352,7 @@ namespace uEye
         {
             buffers.Remove(buffer);
             sequence.Remove(buffer);
+            filledBuffers.Remove(buffer);
             if (buffer.Locked)
             {
                 // Freed on Unlock, as the caller still reads it.
@@ -378,10 +384,11 @@ namespace uEye
                         return Status.InvalidCameraHandle;
                     int width = c.settings.Aoi.Width, height = c.settings.Aoi.Height;
                     int pitch = (width * Image.GetPixelFormatSize(pixelFormats[c.settings.ColorMode]) / 8 + 3) & ~3;
+                    // One spare line: libgdiplus reads a few bytes past the last pixel of 24-bit images.
                     var buffer = new Buffer
                     {
                         ID = c.nextMemoryID++, Width = width, Height = height, Pitch = pitch,
-                        ColorMode = c.settings.ColorMode, Data = Marshal.AllocHGlobal(pitch * height)
+                        ColorMode = c.settings.ColorMode, Data = Marshal.AllocHGlobal(pitch * (height + 1))
                     };
                     c.buffers.Add(buffer);
                     memoryID = buffer.ID;
@@ -442,7 +449,8 @@ namespace uEye
                     if (buffer == null || c.sequence.Contains(buffer))
                         return Status.InvalidParameter;
                     c.sequence.Add(buffer);
-                    buffer.SequenceID = c.sequence.Count;
+                    // Unique per camera, so a buffer still locked from a cleared sequence is told apart.
+                    buffer.SequenceID = ++c.lastSequenceID;
                     return Status.Success;
                 });
             }
@@ -452,6 +460,7 @@ namespace uEye
                 return c.Locked(() =>
                 {
                     c.sequence.Clear();
+                    c.filledBuffers.ForEach(b => b.Filled = false);
                     c.filledBuffers.Clear();
                     c.nextSequenceIndex = 0;
                     return Status.Success;
@@ -465,8 +474,7 @@ namespace uEye
                 return c.Locked(() =>
                 {
                     c.queueMode = false;
-                    foreach (Buffer buffer in c.filledBuffers)
-                        buffer.Filled = false;
+                    c.filledBuffers.ForEach(b => b.Filled = false);
                     c.filledBuffers.Clear();
                     return Status.Success;
                 });
@@ -486,7 +494,8 @@ namespace uEye
                         Monitor.Wait(c.sync, end - DateTime.UtcNow);
                     if (c.filledBuffers.Count == 0)
                         return c.IsOpened ? Status.TimedOut : Status.InvalidCameraHandle;
-                    Buffer buffer = c.filledBuffers.Dequeue();
+                    Buffer buffer = c.filledBuffers[0];
+                    c.filledBuffers.RemoveAt(0);
                     buffer.Filled = false;
                     buffer.Locked = true;
                     memoryID = buffer.ID;
