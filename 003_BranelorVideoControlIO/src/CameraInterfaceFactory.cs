@@ -11,11 +11,11 @@ namespace Branelor.VideoControl.IO
     /// </summary>
     public virtual ICameraInterface CreateCameraInterface(CameraInfo.enCameraModel model)
     {
-      if (model == CameraInfo.enCameraModel.ID3240NIR)
+      if (model == CameraInfo.enCameraModel.UI3240NIR)
       {
         return new IDSCamera3240NIRInterface();
       }
-      if (model == CameraInfo.enCameraModel.ID3360NIR)
+      if (model == CameraInfo.enCameraModel.UI3360NIR)
       {
         return new IDSCamera3360NIRInterface();
       }

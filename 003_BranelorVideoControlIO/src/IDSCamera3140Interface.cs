@@ -12,6 +12,7 @@ using uEye.Defines;
 using uEye.Defines.IO;
 using uEye.Types;
 using CameraInfo = Branelor.VideoControl.Settings.CameraInfo;
+using ColorMode = uEye.Defines.ColorMode;
 
 namespace Branelor.VideoControl.IO
 {
@@ -80,7 +81,7 @@ namespace Branelor.VideoControl.IO
         {
             cameraIsPresent = true;
   
-            CameraModel = CameraInfo.enCameraModel.UI3140CP_C;
+            CameraModel = CameraInfo.enCameraModel.UI3140;
 
             camera = new uEye.Camera();
             camera.EventFrame += OnFrame;
@@ -1312,8 +1313,8 @@ namespace Branelor.VideoControl.IO
         {
             camera.IO.Flash.SetMode(FlashMode.ConstantLow);
             camera.EventFrame -= OnFrame;
-            camera.EventDeviceUnPlugged -= OnCameraUnPlugged;
-            camera.EventDevicePluggedIn -= OnCameraPluggedIn;
+            camera.EventDeviceRemove -= OnCameraUnPlugged;
+            camera.EventDeviceReconnect -= OnCameraPluggedIn;
             camera.Acquisition.Stop(DeviceParameter.Wait);
             camera.Memory.Sequence.ExitImageQueue();
             camera.Memory.Sequence.Clear();
@@ -1519,15 +1520,15 @@ namespace Branelor.VideoControl.IO
             {
                 if (cameraInfo.Model == "UI314xCP-C")
                 {
-                    availableCameraInfos.Add(new CameraInfo(cameraInfo.SerialNumber, cameraInfo.DeviceID, CameraInfo.enCameraModel.UI3140CP_C), cameraInfo.InUse);
+                    availableCameraInfos.Add(new CameraInfo(cameraInfo.SerialNumber, cameraInfo.DeviceID, CameraInfo.enCameraModel.UI3140), cameraInfo.InUse);
                 }
                 else if (cameraInfo.Model == "UI336xCP-NIR")
                 {
-                    availableCameraInfos.Add(new CameraInfo(cameraInfo.SerialNumber, cameraInfo.DeviceID, CameraInfo.enCameraModel.UI3360CP_NIR), cameraInfo.InUse);
+                    availableCameraInfos.Add(new CameraInfo(cameraInfo.SerialNumber, cameraInfo.DeviceID, CameraInfo.enCameraModel.UI3360NIR), cameraInfo.InUse);
                 }
                 else if (cameraInfo.Model == "UI324xCP-NIR")
                 {
-                    availableCameraInfos.Add(new CameraInfo(cameraInfo.SerialNumber, cameraInfo.DeviceID, CameraInfo.enCameraModel.UI3240CP_NIR), cameraInfo.InUse);
+                    availableCameraInfos.Add(new CameraInfo(cameraInfo.SerialNumber, cameraInfo.DeviceID, CameraInfo.enCameraModel.UI3240NIR), cameraInfo.InUse);
                 }
             }
             return availableCameraInfos;

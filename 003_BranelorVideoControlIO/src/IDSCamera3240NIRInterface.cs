@@ -8,6 +8,7 @@ using uEye.Types;
 
 using Branelor.VideoControl.Settings;
 using Branelor.Tools;
+using CameraInfo = Branelor.VideoControl.Settings.CameraInfo;
 
 
 namespace Branelor.VideoControl.IO
@@ -47,7 +48,7 @@ namespace Branelor.VideoControl.IO
                 this.CheckSuccess(this.camera.Timing.PixelClock.Set(pixelClock.Maximum), "");
                 // Only the colour converter mode depends on the hardwareColorCorrection flag. The
                 // output pixel format is always BGR8Packed.
-                this.CheckSuccess(this.camera.Color.Converter.Set(ColorMode.BGR8Packed, ColorConvertMode.Hardware3x3), "");
+                this.CheckSuccess(this.camera.Color.Converter.Set(ColorMode.BGR8Packed, ColorConvertMode.Hardware3X3), "");
             }
             else
             {

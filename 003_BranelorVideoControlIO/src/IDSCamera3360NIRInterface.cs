@@ -4,7 +4,7 @@ namespace Branelor.VideoControl.IO
   {
     public IDSCamera3360NIRInterface()
     {
-      CameraModel = Branelor.VideoControl.Settings.CameraInfo.enCameraModel.ID3360NIR;
+      CameraModel = Branelor.VideoControl.Settings.CameraInfo.enCameraModel.UI3360NIR;
     }
 
     protected override void SetDefaultPixelFormatInternal(params object[] parameter)
