@@ -831,19 +831,19 @@ namespace uEye
         public class FlashPart
         {
             private readonly Camera c;
-            private FlashMode mode;
             internal FlashPart(Camera camera) { c = camera; }
 
-            public Status SetMode(FlashMode flashMode) => c.Locked(() => { mode = flashMode; return Status.Success; });
+            /// <summary>The output line is not simulated.</summary>
+            public Status SetMode(FlashMode flashMode) => c.Locked(() => Status.Success);
         }
 
         public class TriggerPart
         {
             private readonly Camera c;
-            private TriggerMode mode;
             internal TriggerPart(Camera camera) { c = camera; }
 
-            public Status Set(TriggerMode triggerMode) => c.Locked(() => { mode = triggerMode; return Status.Success; });
+            /// <summary>The trigger input pulses at the set frame rate, so the mode changes nothing.</summary>
+            public Status Set(TriggerMode triggerMode) => c.Locked(() => Status.Success);
         }
 
         public class PixelFormatPart
@@ -867,12 +867,11 @@ namespace uEye
         public class ConverterPart
         {
             private readonly Camera c;
-            private ColorConvertMode mode;
             internal ConverterPart(Camera camera) { c = camera; }
 
             public Status Set(ColorMode colorMode, ColorConvertMode convertMode)
             {
-                return c.Locked(() => { mode = convertMode; return Status.Success; });
+                return c.Locked(() => Status.Success);
             }
         }
 
