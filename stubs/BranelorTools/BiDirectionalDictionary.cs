@@ -24,7 +24,6 @@ namespace Branelor.Tools.Flow
         /// </summary>
         public TValue this[TKey key]
         {
-            get { return forward[key]; }
             set
             {
                 Remove(key);

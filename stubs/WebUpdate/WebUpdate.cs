@@ -116,17 +116,11 @@ namespace Branelor.WebUpdate
             }
         }
 
-        /// <summary>Shows the result; modal, it returns whether the user downloaded the update.</summary>
+        /// <summary>Shows the result modally (every caller passes modal true) and returns whether the user downloaded the update.</summary>
         public bool ShowDialogWithCheckResult(UpdateInfo result, bool modal, IUpdateCheckDialog owner)
         {
             var dialog = new UpdateCheckDialog(settings.Software, result) { Owner = owner as Window };
             dialog.EvtFileDownloadFinished += EvtDownloadFinished;
-            if (!modal)
-            {
-                dialog.Show();
-                return true;
-            }
-
             dialog.ShowDialog();
             return dialog.Downloaded;
         }

@@ -139,17 +139,14 @@ namespace uEye
         }
 
         /// <summary>
-        /// Opens the camera with the given device ID (with DeviceEnumeration.UseDeviceID) or
-        /// camera ID (0: the first free one).
+        /// Opens the camera with the given device ID, combined with DeviceEnumeration.UseDeviceID.
         /// </summary>
         public Status Init(int cameraID)
         {
-            bool byDevice = (cameraID & (int)DeviceEnumeration.UseDeviceID) != 0;
             int id = cameraID & ~(int)DeviceEnumeration.UseDeviceID;
             CameraInformation[] devices = Info.Camera.Devices();
-            int index = byDevice ? Array.FindIndex(devices, d => d.DeviceID == id)
-                : id == 0 ? Array.FindIndex(devices, d => !d.InUse) : id - 1;
-            if (IsOpened || index < 0 || index >= devices.Length)
+            int index = Array.FindIndex(devices, d => d.DeviceID == id);
+            if (IsOpened || index < 0)
                 return Status.CantOpenDevice;
             lock (openDevices)
             {

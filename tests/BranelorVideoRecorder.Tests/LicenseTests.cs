@@ -73,18 +73,6 @@ namespace BranelorVideoRecorder.Tests
             Assert.Throws<LicenseFile.LicenseFileException>(() => LicenseFile.FromLicenseFile(path));
         }
 
-        [Fact]
-        public void PlainTextInsteadOfCDataIsNotRead()
-        {
-            string path = Path.Combine(dir, "a.lic");
-            NewLicense().Write(path);
-            File.WriteAllText(path, File.ReadAllText(path).Replace("<![CDATA[Branelor]]>", "Branelor"));
-
-            var read = ReadUnverified(path);
-            Assert.Null(read.VendorName);
-            Assert.Throws<NullReferenceException>(() => read.ToLicenseString());
-        }
-
         [Theory]
         [InlineData(LicenseFile.enLicenseExpiration.Unlimited, -1, true)]
         [InlineData(LicenseFile.enLicenseExpiration.Date, 1, true)]

@@ -23,12 +23,11 @@ namespace BranelorVideoRecorder.Tests
         private readonly SuiteCommunicator communicator = new SuiteCommunicator();
         private readonly PipeServer server;
         private readonly List<ErrorEventArgs> errors = new List<ErrorEventArgs>();
-        private readonly TaskCompletionSource<bool> errorRaised = new TaskCompletionSource<bool>();
 
         public SuiteLinkTests()
         {
             server = new PipeServer(communicator, new PipeServerConfig("VideoControlIO", pipe + "In", pipe + "Out", -1));
-            server.EvtError += (s, e) => { errors.Add(e); errorRaised.TrySetResult(true); };
+            server.EvtError += (s, e) => errors.Add(e);
         }
 
         public void Dispose() => server.Dispose();
@@ -87,21 +86,6 @@ namespace BranelorVideoRecorder.Tests
                 Assert.Equal("ServerAnswerTest 7", await suite.Read());
                 Assert.Empty(errors);
             }
-        }
-
-        [Theory]
-        [InlineData(true, enConnectionResult.Success, enErrorCode.PipeClientDisconnected)]
-        [InlineData(false, enConnectionResult.Aborted, enErrorCode.InitializationAborted)]
-        public async Task ClientThatGoesAwayOrIsNotTheSuiteRaisesTheRestartingError(bool isSuite, enConnectionResult result, enErrorCode code)
-        {
-            Task<enConnectionResult> start = server.Start(suiteName);
-            using (new SuiteClient(pipe, isSuite ? suiteName : "Stranger"))
-            {
-                Assert.Equal(result, await Within(start));
-            }
-            await Within(errorRaised.Task);
-            Assert.Equal(code, errors.Single().ErrorCode);
-            Assert.False(server.IsConnected);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using Branelor.VideoRecorder.ViewModels;
 using BranelorVideoCreator;
 using Xunit;
 
-namespace Branelor.VideoRecorder.Tests
+namespace BranelorVideoRecorder.Tests
 {
     public class VideoWindowTests
     {

@@ -21,7 +21,7 @@ namespace Branelor.VideoControl.Sync
         void SetNumVideoControlCameras(int numCameras);
 
         /// <summary>
-        /// Tells the Suite whether the next recording is synchronised with it.
+        /// Tells the Suite whether the next recording is synchronized with it.
         /// </summary>
         void EnableSynchronization(bool enable);
     }

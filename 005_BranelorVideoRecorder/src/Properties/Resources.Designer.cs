@@ -117,7 +117,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The existing licence for.
+        ///   Looks up a localized string similar to The existing license for.
         /// </summary>
         internal static string License_Handling_ExistingLicense {
             get {
@@ -135,7 +135,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to . Replace it with the imported licence?.
+        ///   Looks up a localized string similar to . Replace it with the imported license?.
         /// </summary>
         internal static string License_Handling_ReplaceQuestion {
             get {
@@ -144,7 +144,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to A licence that never expires already exists for.
+        ///   Looks up a localized string similar to A license that never expires already exists for.
         /// </summary>
         internal static string License_Handling_SameLicenseExists {
             get {
@@ -153,7 +153,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to , the imported licence on.
+        ///   Looks up a localized string similar to , the imported license on.
         /// </summary>
         internal static string License_Handling_ThanImportedLicenseWithExpiration {
             get {
@@ -208,7 +208,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The licence file can't be loaded:.
+        ///   Looks up a localized string similar to The license file can't be loaded:.
         /// </summary>
         internal static string VideoRecorder_Dialog_License_CantLoadLicense {
             get {
@@ -217,7 +217,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to The licence file has expired and was not imported..
+        ///   Looks up a localized string similar to The license file has expired and was not imported..
         /// </summary>
         internal static string VideoRecorder_Dialog_License_ExpiredLicense {
             get {
@@ -226,7 +226,7 @@ namespace Branelor.VideoRecorder.Properties
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Licence file.
+        ///   Looks up a localized string similar to License file.
         /// </summary>
         internal static string VideoRecorder_Dialog_License_LicenseFileDetected {
             get {

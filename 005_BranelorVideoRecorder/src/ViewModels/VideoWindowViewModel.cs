@@ -675,7 +675,7 @@ namespace Branelor.VideoRecorder.ViewModels {
 
         private void RemoteConnection_EvtSuiteRecordingStarted(object sender, Branelor.VideoRecorder.RemoteConnection.SuiteCommunicator.RecordingStartedEventArgs e) {
             if (RecordingIsStarted && Settings.VideoSettings.SynchronizeWithSuite) {
-                List<string> videoFileNames = controlManager.GetFilenames().Values.Select(Path.GetFileName).ToList();
+                List<string> videoFileNames = ControlManager.GetFilenames().Values.Select(Path.GetFileName).ToList();
                 OnSyncRecordingStarted(e.RecordingGuid, e.SuiteInstanceIndex, videoFileNames);
             }
         }

@@ -19,8 +19,8 @@ namespace Branelor.VideoRecorder.Views
 
         /// <summary>Initializes a new instance of the <see cref="AboutDialog"/> class.</summary>
         /// <param name="aboutTexts">The cameras' about texts.</param>
-        /// <param name="licenseManager">The licences the licence dialog shows.</param>
-        /// <param name="cameraManager">The cameras the licence dialog shows.</param>
+        /// <param name="licenseManager">The licenses the license dialog shows.</param>
+        /// <param name="cameraManager">The cameras the license dialog shows.</param>
         /// <param name="remote">The connection to the Suite, or null.</param>
         /// <param name="softwareUpdateAvailable">Whether a newer version was found.</param>
         internal AboutDialog(string aboutTexts, LicenseManager licenseManager, CameraManager cameraManager, RemoteConnection.RemoteConnection remote, bool softwareUpdateAvailable)
