@@ -140,11 +140,21 @@ namespace Branelor.VideoControl.IO
 
         public int GetMasterGain(CameraInfo camera) => GetControl(camera)?.GetMasterGain() ?? -1;
 
-        public Task<bool> SetMasterGainAsync(CameraInfo camera, int gain) => GetControl(camera)?.SetMasterGainAsync(gain) ?? Task.FromResult(false);
+        /// <summary>Switches the camera's auto gain off, then sets the gain by hand.</summary>
+        public async Task<bool> SetMasterGainAsync(CameraInfo camera, int gain)
+        {
+            Control control = GetControl(camera);
+            return control != null && await control.SetMasterGainAutoAsync(false) && await control.SetMasterGainAsync(gain);
+        }
 
         public double GetExposureTime(CameraInfo camera) => GetControl(camera)?.GetExposureTime() ?? -1;
 
-        public Task<bool> SetExposureTimeAsync(CameraInfo camera, double exposure) => GetControl(camera)?.SetExposureTimeAsync(exposure) ?? Task.FromResult(false);
+        /// <summary>Switches the camera's auto exposure off, then sets the exposure time by hand.</summary>
+        public async Task<bool> SetExposureTimeAsync(CameraInfo camera, double exposure)
+        {
+            Control control = GetControl(camera);
+            return control != null && await control.SetExposureTimeAuto(false) && await control.SetExposureTimeAsync(exposure);
+        }
 
         public double GetMinExposureTime(CameraInfo camera) => GetControl(camera)?.GetMinExposureTime() ?? -1;
 

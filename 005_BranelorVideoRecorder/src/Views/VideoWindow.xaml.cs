@@ -82,8 +82,8 @@ namespace Branelor.VideoRecorder.Views
                 .ObserveOn(SynchronizationContext.Current)
                 .Subscribe(this.WindowSizeChangeFinished);
 
-            // Forwards Closing to EvtClosing subscribers; OnWindowClosing, wired in XAML, can
-            // already have cancelled the close.
+            // Forwards Closing to EvtClosing subscribers unless OnWindowClosing, wired in XAML and
+            // so run first, has cancelled the close.
             this.Closing += this.OnClosing;
         }
         #endregion
@@ -459,6 +459,11 @@ namespace Branelor.VideoRecorder.Views
         #endregion
 
         private void OnClosing(object sender, CancelEventArgs e)
-            => this.evtClosing?.Invoke(sender, e);
+        {
+            if (!e.Cancel)
+            {
+                this.evtClosing?.Invoke(sender, e);
+            }
+        }
     }
 }
