@@ -53,9 +53,9 @@ namespace Branelor.DataStream
                 SourceChannels.Add(key, newChannel);
             }
 
-            // Only an existing SourceFrame is overwritten; Copy never creates a frame, so a copy
-            // made from an empty instance keeps SourceFrame null.
-            if (SourceFrame != null && info != null)
+            // Only an existing SourceFrame is overwritten, and only from a source that has one; Copy
+            // never creates a frame, so a copy made from an empty instance keeps SourceFrame null.
+            if (SourceFrame != null && info.SourceFrame != null)
             {
                 SourceFrame.Copy(info.SourceFrame);
             }

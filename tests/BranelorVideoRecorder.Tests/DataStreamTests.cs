@@ -114,6 +114,10 @@ namespace BranelorVideoRecorder.Tests
             Assert.Equal(1, withoutFrame.SegmentCount);
             Assert.Equal(5, withoutFrame.ID);
             Assert.Equal(4, withoutFrame.SourceChannels[4].ID);
+
+            // Copying a segment without a frame leaves the target's frame as it is.
+            withFrame.Copy(withoutFrame);
+            Assert.Equal(9, withFrame.SourceFrame.ID);
         }
 
         [Fact]
