@@ -11,27 +11,25 @@ namespace Branelor.VideoControl.IO
     /// by a later Set.
     /// </summary>
     private volatile TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-    private Timer timer;
 
     public Task<bool> WaitAsync() { return tcs.Task; }
 
     /// <summary>
-    /// Each call replaces the previous timer; when it fires first, the task completes with false
-    /// instead of true.
+    /// Each call gets its own timer and task; when the timer fires first, only this call's task
+    /// completes with false, and the event and its other waiters stay as they are.
     /// </summary>
     public Task<bool> WaitAsync(int timeout)
     {
-      timer = new Timer(OnTimerElapsed, null, timeout, Timeout.Infinite);
-      return tcs.Task;
+      TaskCompletionSource<bool> waiter = new TaskCompletionSource<bool>();
+      Timer timer = new Timer(OnTimerElapsed, waiter, timeout, Timeout.Infinite);
+      tcs.Task.ContinueWith(task => waiter.TrySetResult(task.Result));
+      waiter.Task.ContinueWith(task => timer.Dispose());
+      return waiter.Task;
     }
 
     private void OnTimerElapsed(object state)
     {
-      if (!tcs.Task.IsCompleted)
-      {
-        Set(false);
-      }
-      timer.Dispose();
+      ((TaskCompletionSource<bool>)state).TrySetResult(false);
     }
 
     public void Set(bool result = true)

@@ -1,4 +1,6 @@
 using Branelor.DataStream;
+using System;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 
 namespace Branelor.VideoControl.IO
@@ -21,6 +23,7 @@ namespace Branelor.VideoControl.IO
       public ActionDelegate Action { get; }
       public object[] Parameter { get; }
       public AsyncManualResetEvent ResetEvent { get; }
+      public Exception Error { get; private set; }
 
       public ThreadAction(ActionDelegate action, object[] parameter)
       {
@@ -34,12 +37,19 @@ namespace Branelor.VideoControl.IO
       }
 
       /// <summary>
-      /// The event is set only after the action returns; if the action throws, the awaiting caller
-      /// is never released.
+      /// The event is set after the action returns or throws; with an event, a thrown exception is
+      /// kept for the awaiting caller.
       /// </summary>
       public void Execute()
       {
-        Action.Invoke(Parameter);
+        try
+        {
+          Action.Invoke(Parameter);
+        }
+        catch (Exception e) when (ResetEvent != null)
+        {
+          Error = e;
+        }
         ResetEvent?.Set();
       }      
     }
@@ -50,6 +60,7 @@ namespace Branelor.VideoControl.IO
       public object[] Parameter { get; }
       public AsyncManualResetEvent ResetEvent { get; }
       public TResult Result { get; private set; }
+      public Exception Error { get; private set; }
 
       public ThreadAction(ActionDelegate<TResult> action, params object[] parameter)
       {
@@ -64,9 +75,16 @@ namespace Branelor.VideoControl.IO
 
       public void Execute()
       {
-        // Result is written before the event is set, so ExecuteAsync reads it only after it is
-        // filled in.
-        Result = Action.Invoke(Parameter);
+        // Result, or the exception thrown, is written before the event is set, so ExecuteAsync
+        // reads it only after it is filled in.
+        try
+        {
+          Result = Action.Invoke(Parameter);
+        }
+        catch (Exception e) when (ResetEvent != null)
+        {
+          Error = e;
+        }
         ResetEvent?.Set();       
       }
     }
@@ -91,6 +109,10 @@ namespace Branelor.VideoControl.IO
       ThreadAction threadAction = new ThreadAction(resetEvent, action, parameter);     
       threadActionQueue.Add(threadAction);
       await resetEvent.WaitAsync();
+      if (threadAction.Error != null)
+      {
+        ExceptionDispatchInfo.Capture(threadAction.Error).Throw();
+      }
     }
 
     public async Task<T> ExecuteAsync<T>(ActionDelegate<T> action, params object[] parameter)
@@ -99,6 +121,10 @@ namespace Branelor.VideoControl.IO
       ThreadAction<T> threadAction = new ThreadAction<T>(resetEvent, action, parameter);
       threadActionQueue.Add(threadAction);
       await resetEvent.WaitAsync();
+      if (threadAction.Error != null)
+      {
+        ExceptionDispatchInfo.Capture(threadAction.Error).Throw();
+      }
       return threadAction.Result;
     }
 

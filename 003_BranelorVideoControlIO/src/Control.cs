@@ -44,7 +44,7 @@ namespace Branelor.VideoControl.IO
     private int frameRate = 50;
     private Size resolution = new Size(1280, 1024);
 
-    public CameraInfo CameraInfo { get; }
+    public CameraInfo CameraInfo { get; private set; }
     
     private readonly CameraInterfaceFactory cameraFactory;    
     private ICameraInterface cameraControl;
@@ -94,6 +94,7 @@ namespace Branelor.VideoControl.IO
 
     public async Task Initialize(CameraInfo cameraInfo, bool hardwareColorCorrection)
     {
+      CameraInfo = cameraInfo;
       if (cameraInfo.Model != cameraControl.CameraModel)
       {
         CreateCameraControl(cameraInfo.Model);
@@ -186,8 +187,8 @@ namespace Branelor.VideoControl.IO
     private void DrawOnBitmap(Bitmap bitmap, DateTime timestamp, string timeString, int frameNumber)
     {
       using (Graphics g = Graphics.FromImage(bitmap))
+      using (Font drawFont = new Font("Arial", 9))
       {
-        Font drawFont = new Font("Arial", 9);
         float baseOffset = 0;
 
         if (includeTimestampOnFrame)
@@ -460,11 +461,6 @@ namespace Branelor.VideoControl.IO
 
     public async Task StartRecordingAsync(bool synchronize, int cameraFrameRate, int videoFrameRate)
     {
-
-      // Resets numbering so the first recorded frame becomes frame 1 and sets the duration's zero
-      // point.
-      eventFrameNumber = 0;
-
       if (synchronize)
       {
         await cameraControl.SwitchPreviewToTriggeredRecordingAsync(cameraFrameRate, videoFrameRate);
@@ -472,6 +468,10 @@ namespace Branelor.VideoControl.IO
       {
         await cameraControl.SwitchPreviewToFreeRunRecordingAsync(cameraFrameRate, videoFrameRate);
       }
+
+      // Resets numbering after the switch, so frames from the preview phase take no numbers and
+      // the first recorded frame becomes frame 1 and sets the duration's zero point.
+      eventFrameNumber = 0;
 
       // Set only after the switch completes, so frames from the preview phase are not written to
       // the file.

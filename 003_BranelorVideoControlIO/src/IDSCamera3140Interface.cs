@@ -433,7 +433,7 @@ namespace Branelor.VideoControl.IO
         }
 
         /// <summary>
-        /// Picks the first listed format that is at least as large as the request, then cuts a
+        /// Picks the smallest listed format that is at least as large as the request, then cuts a
         /// centred AOI of the exact size out of it. Returns false if the size falls outside the AOI
         /// range or is not on the increment grid. An unaligned size is rejected, not rounded.
         /// </summary>
@@ -441,7 +441,7 @@ namespace Branelor.VideoControl.IO
         {
             bool found = false;
 
-            ImageFormatInfo[] sortedFormatList = formatList.OrderBy(x => x.Size.Width * x.Size.Width).ToArray();
+            ImageFormatInfo[] sortedFormatList = formatList.OrderBy(x => x.Size.Width * x.Size.Height).ToArray();
             foreach (ImageFormatInfo format in sortedFormatList)
             {
                 if (format.Size.Width >= size.Width && format.Size.Height >= size.Height)
@@ -792,6 +792,11 @@ namespace Branelor.VideoControl.IO
                 }
 
             }
+            else
+            {
+                lastCameraTick = (long)imageInfo.TimestampTick;
+                this.lastCameraFrameNumber = (long)imageInfo.FrameNumber;
+            }
 
             stat = camera.Memory.CopyToBitmap(memoryID, out Bitmap bitmap);
             CheckSuccess(stat);
@@ -806,10 +811,14 @@ namespace Branelor.VideoControl.IO
             CheckSuccess(stat);
 
             // A frame already being processed when discard is set is still unlocked, but it is not
-            // delivered.
+            // delivered; its copy is disposed.
             if (!discard)
             {
                 EvtFrame?.Invoke(this, new CameraFrameEventArgs(newBitmap, imageInfo.TimestampSystem, (long)imageInfo.TimestampTick, memoryID, numErrors));
+            }
+            else
+            {
+                newBitmap?.Dispose();
             }
 
         }
@@ -1217,7 +1226,9 @@ namespace Branelor.VideoControl.IO
         }
 
         /// <summary>
-        /// Frames still queued after the stop are drained through ProcessFrame.
+        /// Frames still queued after the stop are drained through ProcessFrame. discard is set
+        /// afterwards, so a frame event that comes after the drain does not wait for frames forever;
+        /// the next preview or recording clears it.
         /// </summary>
         private void StopRecordingInternal(params object[] parameter)
         {
@@ -1226,6 +1237,7 @@ namespace Branelor.VideoControl.IO
 
             //get rid of recorded images
             this.FlushMemoryQueue();
+            this.discard = true;
         }
 
         public async Task StopTriggeredRecordingAsync()
@@ -1293,16 +1305,16 @@ namespace Branelor.VideoControl.IO
 
         /// <summary>
         /// Queued without waiting. ExitCamera finally calls cameraThread.Finish, so no camera work
-        /// can be queued after this. discard is set first so no further frames are delivered while
-        /// shutdown runs.
+        /// can be queued after this. The retry timer is stopped and discard is set first so no
+        /// further init is tried and no further frames are delivered while shutdown runs. This
+        /// also runs for an unplugged camera or one that never opened.
         /// </summary>
         public void Finish()
         {
-            if (IsCameraConnected())
-            {
-                this.discard = true;
-                cameraThread.BeginExecute(ExitCamera, null);
-            }
+            isRetryTimerRunning = false;
+            retryTimer?.Stop();
+            this.discard = true;
+            cameraThread.BeginExecute(ExitCamera, null);
         }
 
         /// <summary>

@@ -215,6 +215,19 @@ namespace BranelorVideoRecorder.Tests
         }
 
         [Fact]
+        public async Task CameraThreadHandsAnActionsErrorToItsCallerAndRunsOn()
+        {
+            var thread = new CameraThread();
+            Task failed = thread.ExecuteAsync(p => throw new InvalidOperationException("void"));
+            Task<int> failedWithResult = thread.ExecuteAsync<int>(p => throw new InvalidOperationException("result"));
+            Assert.Same(failedWithResult, await Task.WhenAny(failedWithResult, Task.Delay(5000)));
+            Assert.Equal("void", (await Assert.ThrowsAsync<InvalidOperationException>(() => failed)).Message);
+            Assert.Equal("result", (await Assert.ThrowsAsync<InvalidOperationException>(() => failedWithResult)).Message);
+            Assert.Equal(7, await thread.ExecuteAsync<int>(p => (int)p[0], 7));
+            thread.Finish();
+        }
+
+        [Fact]
         public void SetFileFormatRefusesAPairTheCheckerRejects()
         {
             var control = new Control(new CameraInfo("4102800006", 6, Model.UI3140), new CameraInterfaceFactory());

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Branelor.ProcessCommunication;
 using Branelor.ProcessCommunication.Pipes;
+using Branelor.VideoControl.IO;
 using Branelor.VideoControl.Sync;
 using Branelor.VideoRecorder;
 using Branelor.VideoRecorder.RemoteConnection;
@@ -86,6 +87,30 @@ namespace BranelorVideoRecorder.Tests
                 Assert.Equal("ServerAnswerTest 7", await suite.Read());
                 Assert.Empty(errors);
             }
+        }
+
+        /// <summary>
+        /// The wait for the Suite's file name answer: a timeout ends only its own wait, also when
+        /// an earlier wait's timer is still running after Set and Reset.
+        /// </summary>
+        [Fact]
+        public async Task TimedWaitForTheAnswerEndsOnlyItsOwnWait()
+        {
+            AsyncManualResetEvent answer = new AsyncManualResetEvent();
+            Task<bool> answered = answer.WaitAsync(300);
+            answer.Set(true);
+            Assert.True(await Within(answered));
+            answer.Reset();
+
+            Task<bool> waiting = answer.WaitAsync();
+            Task<bool> first = answer.WaitAsync(100);
+            Task<bool> second = answer.WaitAsync(200);
+            Assert.False(await Within(first));
+            Assert.False(await Within(second));
+            await Task.Delay(200);
+            Assert.False(waiting.IsCompleted);
+            answer.Set(true);
+            Assert.True(await Within(waiting));
         }
 
         [Fact]
