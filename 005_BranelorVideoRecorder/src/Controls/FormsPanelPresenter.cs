@@ -121,9 +121,9 @@ namespace Branelor.VideoRecorder.Controls
         {
             if (connected)
             {
-                // On reconnect the old warning bitmap is disposed but remains assigned as
-                // BackgroundImage.
+                // On reconnect the old warning bitmap is disposed and taken off the panel.
                 hostedPanel.BackgroundImage?.Dispose();
+                hostedPanel.BackgroundImage = null;
                 return;
             }
             else

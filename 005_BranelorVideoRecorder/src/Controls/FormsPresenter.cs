@@ -173,14 +173,28 @@ namespace Branelor.VideoRecorder.Controls
         // </summary>
         public void SetUniformLayout()
         {
-            // Remove all the controls in the panels
+            // Remove all the controls in the panels, the zoom layout's side column included
             foreach (var panel in videoPanels.Values)
             {
+                if (innerPanel.Controls.Contains(panel))
+                {
+                    innerPanel.Controls.Remove(panel);
+                }
+
                 if (hostedPanel.Controls.Contains(panel))
                 {
                     hostedPanel.Controls.Remove(panel);
                 }
             }
+
+            if (hostedPanel.Controls.Contains(innerPanel))
+            {
+                hostedPanel.Controls.Remove(innerPanel);
+            }
+
+            // Undo the zoom layout's single row and 70 percent first column
+            hostedPanel.RowCount = 2;
+            hostedPanel.ColumnStyles[0].Width = 50;
 
             // Compute the distribution of the panels
             var maxDim = (int)Math.Ceiling(Math.Sqrt(videoPanels.Count));
@@ -265,11 +279,11 @@ namespace Branelor.VideoRecorder.Controls
             hostedPanel.Controls.Add(innerPanel, 1, 0);
 
             // Rows beyond the side panels collapse: with 3 panels, two go beside the enlarged one
-            // and row 2 gets height 0. These heights are never set back, so a later zoom with more
-            // panels keeps rows hidden.
-            for (var itemP = numPanels - 1; itemP < 3; ++itemP)
+            // and row 2 gets height 0. The rows in use are set back to full height, so a later zoom
+            // with more panels shows them all.
+            for (var itemP = 0; itemP < 3; ++itemP)
             {
-                innerPanel.RowStyles[itemP].Height = 0;
+                innerPanel.RowStyles[itemP].Height = itemP < numPanels - 1 ? 100 : 0;
             }
 
             // Place the remaining panels

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reactive.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
@@ -384,19 +385,19 @@ namespace Branelor.VideoRecorder.Views
         [SuppressMessage("Microsoft.Design", "CA1031:Do not catch general exception types", Justification = "For signature processing we process general exception")]
         private bool CheckBranelorSignature()
         {
-            // The check reads the executable by its fixed file name in this assembly's folder, not
-            // by whatever file is actually running.
-            string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            // The check reads the executable that holds this code, the file actually running.
+            string path = Assembly.GetExecutingAssembly().Location;
             try
             {
                 // This throws if the file is missing or has no Authenticode signature; the catch
                 // shows the message and returns false.
-                X509Certificate cert = X509Certificate.CreateFromSignedFile(Path.Combine(path, "BranelorVideoRecorder.exe"));
+                X509Certificate cert = X509Certificate.CreateFromSignedFile(path);
                 string publicKeyString = cert.GetPublicKeyString();
 
-                // The key must end with one of two accepted public keys, and both the issuer and
-                // the subject must contain the expected names. All comparisons are case-sensitive.
-                return (publicKeyString != null) && (publicKeyString.EndsWith("2F62B39FDDE63EE18DB4B0E33E2C8FD294A9F7B8021201C079DD6472D0AE2BFCE9BFF8DCBF985D06A20DB27C14A0CEC6569AE927E16CAE619E8031DCDCC85859", StringComparison.Ordinal)
+                // Windows must find the signature intact and its chain trusted; then the key must
+                // end with one of two accepted public keys, and both the issuer and the subject
+                // must contain the expected names. All comparisons are case-sensitive.
+                return IsSignatureTrusted(path) && (publicKeyString != null) && (publicKeyString.EndsWith("2F62B39FDDE63EE18DB4B0E33E2C8FD294A9F7B8021201C079DD6472D0AE2BFCE9BFF8DCBF985D06A20DB27C14A0CEC6569AE927E16CAE619E8031DCDCC85859", StringComparison.Ordinal)
                     || publicKeyString.EndsWith("E7341FABC42E3105E95B60A0FB70E0BF1635B12C28947BFA964C8E895AE9BE55", StringComparison.Ordinal))
                     && cert.Issuer.Contains("Campbell") && cert.Subject.Contains("BRANELOR");
             }
@@ -404,6 +405,57 @@ namespace Branelor.VideoRecorder.Views
             {
                 MessageBox.Show(ex.Message);
                 return false;
+            }
+        }
+
+        /// <summary>WINTRUST_FILE_INFO: the file WinVerifyTrust checks.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public int StructSize;
+            public IntPtr FilePath;
+            public IntPtr File;
+            public IntPtr KnownSubject;
+        }
+
+        /// <summary>WINTRUST_DATA for one file, without UI and without revocation checks.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int StructSize;
+            public IntPtr PolicyCallbackData;
+            public IntPtr SIPClientData;
+            public int UIChoice;
+            public int RevocationChecks;
+            public int UnionChoice;
+            public IntPtr FileInfo;
+            public int StateAction;
+            public IntPtr StateData;
+            public IntPtr URLReference;
+            public int ProvFlags;
+            public int UIContext;
+            public IntPtr SignatureSettings;
+        }
+
+        [DllImport("wintrust.dll")]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid actionID, ref WinTrustData data);
+
+        /// <summary>True if the file's Authenticode signature is intact and chains to a trusted root (WINTRUST_ACTION_GENERIC_VERIFY_V2).</summary>
+        private static bool IsSignatureTrusted(string fileName)
+        {
+            IntPtr filePath = Marshal.StringToHGlobalUni(fileName);
+            IntPtr fileInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            try
+            {
+                Marshal.StructureToPtr(new WinTrustFileInfo { StructSize = Marshal.SizeOf(typeof(WinTrustFileInfo)), FilePath = filePath }, fileInfo, false);
+                // UI none (2), one file (1).
+                WinTrustData data = new WinTrustData { StructSize = Marshal.SizeOf(typeof(WinTrustData)), UIChoice = 2, UnionChoice = 1, FileInfo = fileInfo };
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11D0-8CC2-00C04FC295EE"), ref data) == 0;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(fileInfo);
+                Marshal.FreeHGlobal(filePath);
             }
         }
 
