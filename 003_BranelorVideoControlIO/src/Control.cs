@@ -469,8 +469,8 @@ namespace Branelor.VideoControl.IO
         await cameraControl.SwitchPreviewToFreeRunRecordingAsync(cameraFrameRate, videoFrameRate);
       }
 
-      // Resets numbering after the switch, so frames from the preview phase take no numbers and
-      // the first recorded frame becomes frame 1 and sets the duration's zero point.
+      // Resets numbering after the switch, so numbers taken by frames from the preview phase are
+      // dropped and the first recorded frame becomes frame 1 and sets the duration's zero point.
       eventFrameNumber = 0;
 
       // Set only after the switch completes, so frames from the preview phase are not written to
