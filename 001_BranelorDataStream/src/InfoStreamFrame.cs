@@ -124,10 +124,10 @@ namespace Branelor.DataStream
 
                         for (int i = 0; i < iCount; i++)
                         {
-                            InfoFrame chan = new InfoFrame();
-                            chan.Read(reader);
+                            InfoFrame frame = new InfoFrame();
+                            frame.Read(reader);
 
-                            Entities.Add(chan);
+                            Entities.Add(frame);
                         }
                     }
                 }

@@ -101,18 +101,18 @@ namespace Branelor.VideoControl.Settings
             // Every child element is read as a CameraInfo, so any other element inside
             // DefaultSelection makes FromXml throw.
             var selEls = selEl.Elements();
-            foreach(XElement el2 in selEls)
+            foreach(XElement infoEl in selEls)
             {
-                CameraInfo info = CameraInfo.FromXml(el2);
+                CameraInfo info = CameraInfo.FromXml(infoEl);
                 DefaultSelection.Add(info);
             }
 
             var setsEl = el.Element("CameraSettingsCollection");
             var setEls = setsEl.Elements();
-            foreach (XElement el0 in setEls)
+            foreach (XElement setEl in setEls)
             {
-                XAttribute serialAttr = el0.Attribute("SerialNumber");
-                XElement csEl = el0.Element("CameraSettings");
+                XAttribute serialAttr = setEl.Attribute("SerialNumber");
+                XElement csEl = setEl.Element("CameraSettings");
                 string serial = serialAttr.Value;
                 CameraSettings set = CameraSettings.FromXml(csEl);
                 // The indexer overwrites instead of throwing, so a serial that appears twice keeps
