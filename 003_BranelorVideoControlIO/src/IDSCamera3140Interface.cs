@@ -235,8 +235,8 @@ namespace Branelor.VideoControl.IO
 
                 // The flag makes the driver read cameraID as a device ID rather than a camera ID.
                 int camID = cameraID | (int)DeviceEnumeration.UseDeviceID;
-                Status successfull = await cameraThread.ExecuteAsync<Status>(InitCamera, new object[] { camID });
-                if (successfull != Status.Success)
+                Status stat = await cameraThread.ExecuteAsync<Status>(InitCamera, new object[] { camID });
+                if (stat != Status.Success)
                 {
                     //set timer to retry every second
                     if(!isRetryTimerRunning)
@@ -284,8 +284,8 @@ namespace Branelor.VideoControl.IO
 
                 InitMemoryQueue();
 
-                Status successfull = camera.Acquisition.Capture();
-                CheckSuccess(successfull);
+                Status stat = camera.Acquisition.Capture();
+                CheckSuccess(stat);
 
                 return digitalOutInitiated;
             }
@@ -463,15 +463,15 @@ namespace Branelor.VideoControl.IO
             {
                 //set the width and height to fit increment
                 int nX = (size.Width - rangeX.Minimum) / rangeX.Increment;
-                bool newWidth = (rangeX.Minimum + nX * rangeX.Increment) != size.Width;
-                if (newWidth)
+                bool widthOffGrid = (rangeX.Minimum + nX * rangeX.Increment) != size.Width;
+                if (widthOffGrid)
                 {
                     return false;
                 }
 
                 int nY = (size.Height - rangeY.Minimum) / rangeY.Increment;
-                bool newHeight = (rangeY.Minimum + nY * rangeY.Increment) != size.Height;
-                if (newHeight)
+                bool heightOffGrid = (rangeY.Minimum + nY * rangeY.Increment) != size.Height;
+                if (heightOffGrid)
                 {
                     return false;
                 }
@@ -577,10 +577,10 @@ namespace Branelor.VideoControl.IO
             {
                 return -1;
             }
-            Status stat = camera.Timing.Exposure.Get(out double exosureTime);
+            Status stat = camera.Timing.Exposure.Get(out double exposureTime);
             CheckSuccess(stat);
 
-            return exosureTime;
+            return exposureTime;
         }
 
         /// <summary>
@@ -803,7 +803,7 @@ namespace Branelor.VideoControl.IO
             // CopyToBitmap's bitmap is backed by driver memory, so it is copied into a bitmap this
             // class owns before that memory is handed back. The copy is null if the formats do not
             // match. Whoever handles EvtFrame owns newBitmap.
-            Bitmap newBitmap = KernellDllCopyBitmap(bitmap);
+            Bitmap newBitmap = Kernel32CopyBitmap(bitmap);
             bitmap.Dispose();
             bitmap = null;
 
@@ -827,15 +827,15 @@ namespace Branelor.VideoControl.IO
         /// Makes an owned bitmap with the same size and format as bmp and copies the pixels with
         /// one block copy. Returns null if the two bitmaps do not match.
         /// </summary>
-        private static Bitmap KernellDllCopyBitmap(Bitmap bmp, bool copyPalette = true)
+        private static Bitmap Kernel32CopyBitmap(Bitmap bmp, bool copyPalette = true)
         {
             Bitmap result = new Bitmap(bmp.Width, bmp.Height, bmp.PixelFormat);
-            if (!KernellDllCopyBitmap(bmp, result, copyPalette))
+            if (!Kernel32CopyBitmap(bmp, result, copyPalette))
                 result = null;
             return result;
         }
 
-        private static bool KernellDllCopyBitmap(Bitmap bmpSrc, Bitmap bmpDest, bool copyPalette = false)
+        private static bool Kernel32CopyBitmap(Bitmap bmpSrc, Bitmap bmpDest, bool copyPalette = false)
         {
             bool success = CheckCompatibility(bmpSrc, bmpDest);
             if (success)
@@ -885,8 +885,7 @@ namespace Branelor.VideoControl.IO
             long total = (long)captureStatus.Total;
             if (total > lastErrorCount)
             {
-                long ret = (total - lastErrorCount);
-                return (int)ret;
+                return (int)(total - lastErrorCount);
             }
             else
             {
@@ -1469,8 +1468,8 @@ namespace Branelor.VideoControl.IO
                 }
                 else
                 {
-                    camera.Timing.PixelClock.GetDefault(out int val);
-                    stat = camera.Timing.PixelClock.Set(val);
+                    camera.Timing.PixelClock.GetDefault(out int defaultPixelClock);
+                    stat = camera.Timing.PixelClock.Set(defaultPixelClock);
                     CheckSuccess(stat);
                     stat = camera.Color.Converter.Set(ColorMode.BGR8Packed, ColorConvertMode.Software3X3);
                     CheckSuccess(stat);
