@@ -80,17 +80,17 @@ namespace Branelor.VideoRecorder
             List<CameraInfo> cameraList = null;
             // Set only when something was removed, so no change event is raised for an unknown
             // key.
-            var integrity = false;
+            var removed = false;
             lock (cameraLock)
             {
                 if (cameras.ContainsKey(serialNumber))
                 {
                     cameras.Remove(serialNumber);
-                    integrity = true;
+                    removed = true;
                     cameraList = cameras.Values.ToList();
                 }
             }
-            if (integrity)
+            if (removed)
             {
                 EvtCameraListChanged?.Invoke(this, new CameraListChangedEventArgs(cameraList));
             }

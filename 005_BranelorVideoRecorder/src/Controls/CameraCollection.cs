@@ -5,7 +5,6 @@ using System.Linq;
 using Branelor.VideoControl.Settings;
 using Branelor.VideoRecorder.ViewModels;
 
-using lock_object = System.Object;
 namespace Branelor.VideoRecorder.Controls
 {
     // <summary>
@@ -21,7 +20,7 @@ namespace Branelor.VideoRecorder.Controls
         // <summary>
         // Defines the lock object
         // </summary>
-        private lock_object accessLock = new lock_object();
+        private object accessLock = new object();
 
         // <summary>
         // Initializes the instance

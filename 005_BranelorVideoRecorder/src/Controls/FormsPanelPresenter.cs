@@ -9,7 +9,6 @@ using Branelor.VideoControl.Settings;
 using Branelor.VideoRecorder.Properties;
 using Svg;
 using Panel = System.Windows.Forms.Panel;
-using Image = System.Drawing.Image;
 using Application = System.Windows.Application;
 
 namespace Branelor.VideoRecorder.Controls
@@ -87,8 +86,8 @@ namespace Branelor.VideoRecorder.Controls
         // </summary>
         private void InitializeShutdown()
         {
-            var disptacher = Application.Current.Dispatcher;
-            disptacher.ShutdownStarted += HandleDestroyed;
+            var dispatcher = Application.Current.Dispatcher;
+            dispatcher.ShutdownStarted += HandleDestroyed;
         }
 
         // <summary>
@@ -133,7 +132,7 @@ namespace Branelor.VideoRecorder.Controls
             }
             // The bitmap is rendered at the panel's current size and is not redrawn when the panel
             // is resized.
-            hostedPanel.BackgroundImage = (Image)disconnectWarning.GetBitmap(hostedPanel.Width, hostedPanel.Height);
+            hostedPanel.BackgroundImage = disconnectWarning.GetBitmap(hostedPanel.Width, hostedPanel.Height);
         }
 
         // <summary>

@@ -11,7 +11,6 @@ using Branelor.VideoControl.Settings;
 using Branelor.VideoRecorder.Properties;
 using Svg;
 using Panel = System.Windows.Forms.Panel;
-using Image = System.Drawing.Image;
 using Application = System.Windows.Application;
 
 namespace Branelor.VideoRecorder.Controls
@@ -54,11 +53,11 @@ namespace Branelor.VideoRecorder.Controls
         // <summary>
         // Defines the event handler for mouse activity
         // </summary>
-        private EventHandler EvtMouseLave;
+        private EventHandler EvtMouseLeave;
         public event EventHandler EvtMouseLeavePanel
         {
-            add { EvtMouseLave += value; }
-            remove { EvtMouseLave -= value; }
+            add { EvtMouseLeave += value; }
+            remove { EvtMouseLeave -= value; }
         }
 
         // <summary>
@@ -164,7 +163,7 @@ namespace Branelor.VideoRecorder.Controls
                     videoPanels[camera].BackgroundImage?.Dispose();
                     videoPanels[camera].BackgroundImageLayout = ImageLayout.Stretch;
                 }
-                videoPanels[camera].BackgroundImage = (Image)disconnectWarning.GetBitmap(videoPanels[camera].Width, videoPanels[camera].Height);
+                videoPanels[camera].BackgroundImage = disconnectWarning.GetBitmap(videoPanels[camera].Width, videoPanels[camera].Height);
             }
         }
 
@@ -281,21 +280,21 @@ namespace Branelor.VideoRecorder.Controls
             // Rows beyond the side panels collapse: with 3 panels, two go beside the enlarged one
             // and row 2 gets height 0. The rows in use are set back to full height, so a later zoom
             // with more panels shows them all.
-            for (var itemP = 0; itemP < 3; ++itemP)
+            for (var row = 0; row < 3; ++row)
             {
-                innerPanel.RowStyles[itemP].Height = itemP < numPanels - 1 ? 100 : 0;
+                innerPanel.RowStyles[row].Height = row < numPanels - 1 ? 100 : 0;
             }
 
             // Place the remaining panels
-            var surPanelIndex = 0;
+            var sidePanelIndex = 0;
             foreach (var panel in videoPanels)
             {
                 // Every camera other than the zoomed one fills the side column from the top in
                 // dictionary order.
                 if (panel.Key != zoomedCamera)
                 {
-                    innerPanel.Controls.Add(panel.Value, 0, surPanelIndex);
-                    ++surPanelIndex;
+                    innerPanel.Controls.Add(panel.Value, 0, sidePanelIndex);
+                    ++sidePanelIndex;
                 }
             }
         }
@@ -305,7 +304,7 @@ namespace Branelor.VideoRecorder.Controls
         // </summary>
         private void HandleMouseLeave(object sender, EventArgs e)
         {
-            EvtMouseLave?.Invoke(this, new EventArgs());
+            EvtMouseLeave?.Invoke(this, new EventArgs());
         }
 
         // <summary>
@@ -330,8 +329,8 @@ namespace Branelor.VideoRecorder.Controls
         // </summary>
         private void InitializeShutdown()
         {
-            var disptacher = Application.Current.Dispatcher;
-            disptacher.ShutdownStarted += HandleDestroyed;
+            var dispatcher = Application.Current.Dispatcher;
+            dispatcher.ShutdownStarted += HandleDestroyed;
         }
 
         // <summary>

@@ -269,28 +269,28 @@ namespace Branelor.VideoRecorder.Views
             // Example: with a 640x480 video panel, aspect is 1.333 and aspectZoom is (640 / 0.7) /
             // 480 = about 1.905.
             double aspect = (double)vm.MaxVideoPanelWidth / (double)vm.MaxVideoPanelHeight;
-            double aspectZoom = ((double)(vm.MaxVideoPanelWidth / zoomReserve) / (double)vm.MaxVideoPanelHeight);
+            double aspectZoom = vm.MaxVideoPanelWidth / zoomReserve / vm.MaxVideoPanelHeight;
             var maxWidth = Math.Min(winWidth, vm.MaxVideoPanelWidth / zoomReserve);
             var maxHeight = Math.Min(winHeight, vm.MaxVideoPanelHeight);
             // The minimum height grows by 100 for each camera beyond the first and is never below
             // 240; for example, 4 cameras give 300.
-            var minWidth = Math.Max(100 * (vm.CameraCount - 1), 240);
+            var minHeight = Math.Max(100 * (vm.CameraCount - 1), 240);
 
 
             var width = maxWidth; var height = maxHeight;
             // A window too short for the minimum forces the minimum height, and the width follows
             // from the aspect ratio, even if that exceeds the panel.
-            if (height < minWidth)
+            if (height < minHeight)
             {
-                height = minWidth;
+                height = minHeight;
                 width = height * aspectZoom;
             }
             else if (width < height * aspectZoom)
             {
                 height = width / aspectZoom;
-                if (height < minWidth)
+                if (height < minHeight)
                 {
-                    height = minWidth;
+                    height = minHeight;
                     width = height * aspectZoom;
                 }
             }
@@ -303,7 +303,7 @@ namespace Branelor.VideoRecorder.Views
             this.FormsBorder.Height = height;
             // The 16 added to the window's minimum width is room for the window frame beyond the
             // video area.
-            this.MinWidth = minWidth * aspectZoom + 16;
+            this.MinWidth = minHeight * aspectZoom + 16;
 
             var formVm = this.FormsHost.DataContext as MultiVideoViewModel;
             if (formVm == null)
