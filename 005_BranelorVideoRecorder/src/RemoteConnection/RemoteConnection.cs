@@ -1,7 +1,6 @@
 using Branelor.ProcessCommunication;
 using Branelor.ProcessCommunication.Pipes;
 using Branelor.VideoControl.Sync;
-using SuiteCommunicator = Branelor.VideoRecorder.RemoteConnection.SuiteCommunicator;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -157,23 +157,23 @@ namespace Branelor.VideoRecorder.ViewModels
             /// <summary>
             /// Initialize the view model
             /// </summary>
-            /// <param name="infoCamera">Infos of camera</param>
-            /// <param name="setCamera">Settings of camera</param>
-            public void Initialize(CameraInfo infoCamera, CameraSettings setCamera)
+            /// <param name="info">Infos of camera</param>
+            /// <param name="settings">Settings of camera</param>
+            public void Initialize(CameraInfo info, CameraSettings settings)
             {
-                cameraSettings = setCamera;
-                cameraInfo = infoCamera;
+                cameraSettings = settings;
+                cameraInfo = info;
                 // With Notify true, each of these four assignments raises its changed event, so
                 // one Initialize can fire two exposure and two gain events. The events carry
                 // cameraInfo, which is why it is assigned before them.
-                ExposureTime = setCamera.ExposureTime;
-                MasterGain = setCamera.MasterGain;
-                AutoExposure = setCamera.AutoExposure;
-                AutoMasterGain = setCamera.AutoMasterGain;
+                ExposureTime = settings.ExposureTime;
+                MasterGain = settings.MasterGain;
+                AutoExposure = settings.AutoExposure;
+                AutoMasterGain = settings.AutoMasterGain;
 
                 // Auto exposure is not possible with 1394 cameras
-                AutoExposureVisible = !(infoCamera.Model == CameraInfo.enCameraModel.Firewire);                
-                CameraLabel = setCamera.Label;
+                AutoExposureVisible = !(info.Model == CameraInfo.enCameraModel.Firewire);                
+                CameraLabel = settings.Label;
             }
 
             #endregion
@@ -185,7 +185,7 @@ namespace Branelor.VideoRecorder.ViewModels
             /////////////////////////////////////////////////////////////////////////////////////////////
 
             /// <summary>
-            /// Twist out point settings to the helper class
+            /// Writes the values back into the camera settings
             /// </summary>
             public void ReadOut()
             {

@@ -586,7 +586,6 @@ namespace Branelor.VideoRecorder.ViewModels
                     softwareUpdateAvailable = true;
                 }
 
-                webUpdate = null;
             }
             catch (Exception exc)
             {

@@ -242,11 +242,11 @@ namespace Branelor.VideoRecorder.ViewModels {
             pd.EvtFrameRateChanged += Pd_EvtFrameRateChanged;
             pd.EvtResolutionChanged += Pd_EvtResolutionChanged;
 
-            ListResolutionsAsync((ParameterDialogViewModel)pd.DataContext);
+            UpdateExposureRanges((ParameterDialogViewModel)pd.DataContext);
             pd.EvtExposureTimeChanged += Pd_EvtExposureTimeChanged;
             pd.EvtMasterGainChanged += Pd_EvtMasterGainChanged;
             pd.EvtRequestCurrentValues += Pd_EvtRequestCurrentValues;
-            pd.EvtDefaultParameterFile += DefaultParameterFilFromFile;
+            pd.EvtDefaultParameterFile += DefaultParameterFileFromFile;
             pd.EvtResetParameter += ResetParameters;
 
             if (pd.ShowDialog() == true) {
@@ -273,7 +273,7 @@ namespace Branelor.VideoRecorder.ViewModels {
             await controlManager.StartPreviewAsync(e.CameraInfo);
 
         }
-        private async void DefaultParameterFilFromFile(object sender, CameraSettingsViewModel.DefaultParameterFileEventArgs e) {
+        private async void DefaultParameterFileFromFile(object sender, CameraSettingsViewModel.DefaultParameterFileEventArgs e) {
             await controlManager.ApplyDefaultParameterFromFileAsync(e.CameraInfo, e.DefaultParameterFile);
             await UpdateCameraSettings((ParameterDialogViewModel)((ParameterDialog)sender).DataContext, e.CameraInfo); //Handles case where parameter file was set
             await controlManager.SetDefaultPixelFormatAsync(e.CameraInfo, Settings.VideoSettings.HardwareColorCorrection);
@@ -289,17 +289,17 @@ namespace Branelor.VideoRecorder.ViewModels {
             viewModel.SelectedFrameRate = frameRate;
         }
 
-        private void ChangeSelectedResolution(ParameterDialogViewModel e, CameraInfo camera) {
+        private void ChangeSelectedResolution(ParameterDialogViewModel viewModel, CameraInfo camera) {
             if (GetResolution(camera, out var currentResolution)) {
                 Settings.VideoSettings.Resolution = currentResolution;
             }
             else {
                 VideoSettings.AvailableResolutions.Insert(0, currentResolution);
-                e.RefreshResolutionDisplayList();
+                viewModel.RefreshResolutionDisplayList();
                 Settings.VideoSettings.Resolution = currentResolution;
             }
 
-            e.SelectedResolution = currentResolution;
+            viewModel.SelectedResolution = currentResolution;
         }
 
         private bool GetResolution(CameraInfo camera, out System.Drawing.Size currentResolution) {
@@ -351,7 +351,7 @@ namespace Branelor.VideoRecorder.ViewModels {
             viewModel.Notify = true;
         }
 
-        // método de vuelta pra resposta da dialog da ParameterDialog que responde de volta a lista da camera atual com current values
+        // Answers the parameter dialog: the cameras with auto exposure or gain show their current exposure time and gain
         private void Pd_EvtRequestCurrentValues(object sender, ParameterDialog.RequestCurrentValuesEventArgs e) {
             var cameraSettings = controlManager.GetCameraSettings();
             foreach (var camera in e.CamerasWithAutoSettings) 
@@ -371,15 +371,14 @@ namespace Branelor.VideoRecorder.ViewModels {
         /// </summary>
         private async void Pd_EvtMasterGainChanged(object sender, CameraSettingsViewModel.MasterGainChangedEventArgs e) {
             if (e.Auto) {
-                var response = await controlManager.SetMasterGainAutoAsync(e.CameraInfo, e.Auto);
-                var s= ((CameraSettingsViewModel)sender);
-                s.Notify = false;
-                var v= controlManager.GetMasterGain(e.CameraInfo);
-                s.MasterGain = v;
-                s.Notify = true;
+                await controlManager.SetMasterGainAutoAsync(e.CameraInfo, e.Auto);
+                var settingsViewModel = (CameraSettingsViewModel)sender;
+                settingsViewModel.Notify = false;
+                settingsViewModel.MasterGain = controlManager.GetMasterGain(e.CameraInfo);
+                settingsViewModel.Notify = true;
             }
             else {
-                var response = await controlManager.SetMasterGainAsync(e.CameraInfo, e.MasterGain);
+                await controlManager.SetMasterGainAsync(e.CameraInfo, e.MasterGain);
             }
         }
         /// <summary>
@@ -387,15 +386,14 @@ namespace Branelor.VideoRecorder.ViewModels {
         /// </summary>
         private async void Pd_EvtExposureTimeChanged(object sender, CameraSettingsViewModel.ExposureTimeChangedEventArgs e) {
             if (e.Auto) {
-                var response = await controlManager.SetExposureTimeAutoAsync(e.CameraInfo, e.Auto);
-                var et = ((CameraSettingsViewModel)sender);
-                et.Notify = false;
-                var v = controlManager.GetExposureTime(e.CameraInfo);
-                et.ExposureTime = v;
-                et.Notify = true;
+                await controlManager.SetExposureTimeAutoAsync(e.CameraInfo, e.Auto);
+                var settingsViewModel = (CameraSettingsViewModel)sender;
+                settingsViewModel.Notify = false;
+                settingsViewModel.ExposureTime = controlManager.GetExposureTime(e.CameraInfo);
+                settingsViewModel.Notify = true;
             }
             else {
-                var response = await controlManager.SetExposureTimeAsync(e.CameraInfo, e.ExposureTime);
+                await controlManager.SetExposureTimeAsync(e.CameraInfo, e.ExposureTime);
             }            
         }
 
@@ -409,7 +407,7 @@ namespace Branelor.VideoRecorder.ViewModels {
 
                 // update exposure times
                 var viewModel = (ParameterDialogViewModel)sender;
-                ListResolutionsAsync(viewModel);
+                UpdateExposureRanges(viewModel);
             }
         }
 
@@ -418,15 +416,15 @@ namespace Branelor.VideoRecorder.ViewModels {
                 return;
             }
             var viewModel = (ParameterDialogViewModel)sender;
-            ListResolutionsAsync(viewModel);
+            UpdateExposureRanges(viewModel);
         }
 
-        private void ListResolutionsAsync(ParameterDialogViewModel e) {
-            foreach (CameraSettingsViewModel cs in e.CameraSettings) {
+        private void UpdateExposureRanges(ParameterDialogViewModel viewModel) {
+            foreach (CameraSettingsViewModel cs in viewModel.CameraSettings) {
                 var cameraInfo = cs.CameraInfo;
                 cs.ExposureTime = controlManager.GetExposureTime(cameraInfo);
                 cs.MinExposureTime = controlManager.GetMinExposureTime(cameraInfo);
-                cs.MaxExposureTime = controlManager.GetMaxExposureTime(cameraInfo, e.SelectedResolution);
+                cs.MaxExposureTime = controlManager.GetMaxExposureTime(cameraInfo, viewModel.SelectedResolution);
             }
         }
 
@@ -761,9 +759,7 @@ namespace Branelor.VideoRecorder.ViewModels {
             await controlManager.UpdateVideoAndCameraSettingsAsync(Settings);
             View.ForceUiUpdate();
 
-            Task pendingTasks = Task.WhenAll(cameras.Select(AddCameraToControlManagerAsync).ToArray());
-
-            await pendingTasks;
+            await Task.WhenAll(cameras.Select(AddCameraToControlManagerAsync).ToArray());
             RemoteConnection?.Communicator.SetNumVideoControlCameras(cameras.Count);
             RemoteConnection?.Communicator.SetFrameRate(Settings.VideoSettings.FrameRate);
 
